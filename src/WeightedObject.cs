@@ -65,9 +65,10 @@ public class WeightedObject : MonoBehaviour
 		foreach (GameObject surface in surfaces)
 		{
 			Item item = surface.GetComponent<Item>();
-			Bounds top = surface.GetComponent<BoxCollider2D>().bounds;
+			BoxCollider2D surfaceCollider = surface.GetComponent<BoxCollider2D>();
+			Bounds top = surfaceCollider.bounds;
 
-			if (surface != gameObject && surface.activeInHierarchy && !(item && item.beingHeld) && CheckCollision(surface.GetComponent<BoxCollider2D>()) && bottom >= top.max.y - 0.01f)
+			if (surface != gameObject && surface.activeInHierarchy && !(item && item.beingHeld) && CheckCollision(surfaceCollider) && bottom >= top.max.y - 0.01f)
 			{
 				transform.position = new Vector3(transform.position.x, top.max.y + bc.bounds.size.y / 2, transform.position.z);
 				velocity.y = 0f;
