@@ -57,6 +57,12 @@ public class Boss : Item
 	{
 		base.Update();
 		
+		// A hit lasts for the rest of that throw, so the same object can hit again when thrown again.
+		if (lastHit != null && !lastHit.GetComponent<Item>().beingThrown)
+		{
+			lastHit = null;
+		}
+
 		if (!dead)
 		{
 			if (!beingHeld && !beingThrown)
@@ -268,7 +274,7 @@ public class Boss : Item
 
 	public void Hit(Transform item)
 	{
-		// The same object is not counted twice in a row, because it stays overlapping for several
+		// The same object is counted once a throw, because it stays overlapping for several
 		// frames.
 		if (lastHit != item)
 		{
@@ -304,7 +310,7 @@ public class Boss : Item
 				int weightOfItem = newItem.weight;
 				load += weightOfItem;
 				
-				if (load >= capacity)
+				if (load >= capacity && !dead)
 				{
 					GameManager.instance.PlayKill();
 					Kill();

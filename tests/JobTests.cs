@@ -249,7 +249,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void BossIsHitOncePerObjectDazedThenFilledAndKilled()
+	public void BossIsHitOncePerThrowDazedThenFilledAndKilled()
 	{
 		Boss boss = Get<Boss>("Boss");
 		Vector3 spot = At("Boss");
@@ -257,15 +257,20 @@ public class JobTests
 		ThrowAt("Item1", spot);
 		Assert.Equal("boss", Sounds());
 		Assert.Equal(2, Field(boss, "health"));
+		Game.Do("wait 20");
+		ThrowAt("Item1", spot);
+		Assert.Equal(1, Field(boss, "health"));
+		Place("Item1", 25f, 0.5f);
 		ThrowAt("Item2", spot);
 		Assert.True(boss.dazed);
 		Assert.Equal(3, Field(boss, "health"));
-		ThrowAt("Item1", At("Boss"));
-		Assert.False(Find("Item1").activeSelf);
+		Game.Do("wait 20");
+		ThrowAt("Item2", At("Boss"));
+		Assert.False(Find("Item2").activeSelf);
 		Assert.False(boss.dead);
-		ThrowAt("Item3", At("Boss"));
+		ThrowAt("Item1", At("Boss"));
 		Assert.True(boss.dead);
-		Assert.Equal("boss,splash,splash,kill", Sounds());
+		Assert.Equal("boss,boss,splash,splash,kill", Sounds());
 		Assert.False(Find("ToiletPaper1").activeSelf);
 		Place("Player", At("Boss").x, 1f);
 		Game.Do("wait 30");
