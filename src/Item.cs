@@ -25,13 +25,13 @@ public class Item : WeightedObject
 		{
 			foreach (GameObject t in GameManager.instance.GetToilets())
 			{
-				BoxCollider2D itemCollider = t.GetComponent<BoxCollider2D>();
+				BoxCollider2D toiletCollider = t.GetComponent<BoxCollider2D>();
 				Toilet toilet = t.GetComponent<Toilet>();
 				
 				// Working toilets take items and enemies; only a broken toilet takes the boss.
 				if ((toilet.broken == false && (CompareTag("Item") || CompareTag("Enemy"))) || (toilet.broken == true && CompareTag("Boss")))
 				{
-					if (CheckCollision(itemCollider))
+					if (CheckCollision(toiletCollider))
 					{
 						t.GetComponent<Toilet>().Swallow(transform);
 						if (weight >= 3) {
@@ -70,9 +70,9 @@ public class Item : WeightedObject
 				if (GameManager.instance.bossMode)
 				{
 					GameObject boss = GameManager.instance.GetBoss();
-					BoxCollider2D temp = boss.GetComponent<BoxCollider2D>();
+					BoxCollider2D bossCollider = boss.GetComponent<BoxCollider2D>();
 					
-					if (boss.activeSelf && !boss.GetComponent<Item>().beingHeld && boss != gameObject && CheckCollision(temp))
+					if (boss.activeSelf && !boss.GetComponent<Item>().beingHeld && boss != gameObject && CheckCollision(bossCollider))
 					{
 						Boss bossClass = boss.GetComponent<Boss>();
 						bossClass.Hit(transform);

@@ -135,10 +135,10 @@ public class Player : WeightedObject
 		{
 			GameObject boss = GameManager.instance.GetBoss();
 			Boss bossClass = boss.GetComponent<Boss>();
-			BoxCollider2D temp = boss.GetComponent<BoxCollider2D>();
+			BoxCollider2D bossCollider = boss.GetComponent<BoxCollider2D>();
 			
 			// The boss can only be picked up once it is dead.
-			if (!touchedItem && !boss.transform.IsChildOf(possessions.transform) && bossClass.dead && CheckCollision(temp))
+			if (!touchedItem && !boss.transform.IsChildOf(possessions.transform) && bossClass.dead && CheckCollision(bossCollider))
 			{
 				touchedItem = boss;
 				boss.GetComponent<Outline>().enabled = true;
