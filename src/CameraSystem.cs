@@ -131,7 +131,7 @@ public class CameraSystem : MonoBehaviour
     {
         float startTime = Time.time;
         float timeDelta = 0;
-        Vector3 reallocation = new Vector3(obj.transform.localPosition.x, yCoord, obj.transform.localPosition.z);
+        Vector3 destination = new Vector3(obj.transform.localPosition.x, yCoord, obj.transform.localPosition.z);
         while (timeDelta < 1)
         {
             timeDelta = Time.time - startTime;
@@ -146,9 +146,9 @@ public class CameraSystem : MonoBehaviour
             float evaluate = curve.Evaluate(timeDelta);
             // Also blends from the live position each frame, so it lands on the target only when
             // the curve reaches 1.
-            float moveX = (reallocation.x - obj.localPosition.x) * evaluate + obj.localPosition.x;
-            float moveY = (reallocation.y - obj.localPosition.y) * evaluate + obj.localPosition.y;
-            Vector3 move = new Vector3(moveX, moveY, reallocation.z);
+            float moveX = (destination.x - obj.localPosition.x) * evaluate + obj.localPosition.x;
+            float moveY = (destination.y - obj.localPosition.y) * evaluate + obj.localPosition.y;
+            Vector3 move = new Vector3(moveX, moveY, destination.z);
             obj.localPosition = move;
 
             yield return new WaitForEndOfFrame();

@@ -383,7 +383,7 @@ public class Player : WeightedObject
         while (timeDelta < 1)
         {
 	        float top = bc.bounds.max.y;
-	        Vector3 reallocation = new Vector3(transform.position.x, top + yCoord, obj.transform.position.z);
+	        Vector3 destination = new Vector3(transform.position.x, top + yCoord, obj.transform.position.z);
 	        
 	        timeDelta = Time.time - startTime;
 	        
@@ -398,10 +398,10 @@ public class Player : WeightedObject
             
             float evaluate = curve.Evaluate(timeDelta);
             
-            float moveX = (reallocation.x - obj.transform.position.x) * evaluate + obj.transform.position.x;
-            float moveY = (reallocation.y - obj.transform.position.y) * evaluate + obj.transform.position.y;
+            float moveX = (destination.x - obj.transform.position.x) * evaluate + obj.transform.position.x;
+            float moveY = (destination.y - obj.transform.position.y) * evaluate + obj.transform.position.y;
 
-            Vector3 move = new Vector3(moveX, moveY, reallocation.z);
+            Vector3 move = new Vector3(moveX, moveY, destination.z);
 
             obj.transform.position = move;
 
