@@ -200,7 +200,7 @@ public class Boss : Item
 
 				if ((velocity.x > 0 && facingRight == -1) || (velocity.x < 0 && facingRight == 1))
 				{
-					FlipPlayer();
+					Flip();
 				}
 			}
 			else
@@ -249,7 +249,7 @@ public class Boss : Item
 		StartCoroutine(Camera.main.GetComponent<CameraSystem>().ShakeCamera());
 	}
 
-	private void FlipPlayer()
+	private void Flip()
 	{
 		facingRight = -facingRight;
 		
