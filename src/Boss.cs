@@ -123,8 +123,6 @@ public class Boss : Item
 				}
 				else
 				{
-					velocity = new Vector2(velocity.x, velocity.y);
-				
 					if (grounded)
 					{
 						// The wait is measured from the moment of landing, so time in the air does
@@ -307,8 +305,7 @@ public class Boss : Item
 			{
 				GameManager.instance.PlaySplash();
 				
-				int weightOfItem = newItem.weight;
-				load += weightOfItem;
+				load += newItem.weight;
 				
 				if (load >= capacity && !dead)
 				{

@@ -33,7 +33,7 @@ public class Item : WeightedObject
 				{
 					if (CheckCollision(toiletCollider))
 					{
-						t.GetComponent<Toilet>().Swallow(transform);
+						toilet.Swallow(transform);
 						if (weight >= 3) {
 							StartCoroutine(Camera.main.GetComponent<CameraSystem>().ShakeCamera());
 						}
@@ -74,8 +74,7 @@ public class Item : WeightedObject
 					
 					if (boss.activeSelf && !boss.GetComponent<Item>().beingHeld && boss != gameObject && CheckCollision(bossCollider))
 					{
-						Boss bossClass = boss.GetComponent<Boss>();
-						bossClass.Hit(transform);
+						boss.GetComponent<Boss>().Hit(transform);
 					}
 				}
 			}
